@@ -1,0 +1,12 @@
+namespace Robo
+{
+    /// <summary>
+    /// Mode the game runs in.
+    /// </summary>
+    public enum PlatformMode
+    {
+        None,
+        Commercial,
+        VR
+    }
+}

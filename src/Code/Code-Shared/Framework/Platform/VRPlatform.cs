@@ -1,0 +1,12 @@
+namespace Robo
+{
+    /// <summary>
+    /// Platform that runs VR mode.
+    /// </summary>
+    public enum VRPlatform
+    {
+        FailureState,
+        SteamVR,
+        Forced
+    }
+}

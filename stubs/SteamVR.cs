@@ -1,0 +1,51 @@
+// Stand-in for SteamVR and its OpenVR API (Valve.VR). A headset is connected while OpenVR.System is set, by the host.
+namespace Valve.VR
+{
+    public class CVRSystem { }
+
+    static public class OpenVR
+    {
+        /// <summary>
+        /// The headset's system while one is connected, else null.
+        /// </summary>
+        static public CVRSystem System;
+    }
+
+    static public class SteamVR
+    {
+        public enum InitializedStates
+        {
+            None,
+            InitializeSuccess,
+            InitializeFailure
+        }
+
+        static private bool s_Enabled;
+
+        static public InitializedStates initializedState { get; private set; }
+
+        static public bool active { get { return initializedState == InitializedStates.InitializeSuccess; } }
+
+        /// <summary>
+        /// Enabling initializes SteamVR, which succeeds only with a headset.
+        /// </summary>
+        static public bool enabled
+        {
+            get { return s_Enabled; }
+            set
+            {
+                s_Enabled = value;
+                initializedState = !value ? InitializedStates.None
+                    : OpenVR.System != null ? InitializedStates.InitializeSuccess : InitializedStates.InitializeFailure;
+            }
+        }
+    }
+
+    static public class SteamVR_Input
+    {
+        /// <summary>
+        /// Releases SteamVR's input actions; there are none here.
+        /// </summary>
+        static public void Shutdown() { }
+    }
+}
