@@ -20,8 +20,6 @@ namespace Valve.VR
             InitializeFailure
         }
 
-        static private bool s_Enabled;
-
         static public InitializedStates initializedState { get; private set; }
 
         static public bool active { get { return initializedState == InitializedStates.InitializeSuccess; } }
@@ -31,10 +29,9 @@ namespace Valve.VR
         /// </summary>
         static public bool enabled
         {
-            get { return s_Enabled; }
+            get { return initializedState != InitializedStates.None; }
             set
             {
-                s_Enabled = value;
                 initializedState = !value ? InitializedStates.None
                     : OpenVR.System != null ? InitializedStates.InitializeSuccess : InitializedStates.InitializeFailure;
             }
