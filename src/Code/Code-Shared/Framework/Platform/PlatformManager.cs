@@ -331,7 +331,7 @@ namespace Robo.PlatformInternal
                 }
                 else
                 {
-                    Application.targetFrameRate = GameSettings.properties.frameRateTarget.Value;
+                    Application.targetFrameRate = framerateTarget;
                 }
 
                 float frameRate = QualitySettings.vSyncCount == 0 ? 60 : (float) Screen.currentResolution.refreshRate / QualitySettings.vSyncCount;
